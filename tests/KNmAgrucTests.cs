@@ -31,6 +31,12 @@ public class KNmAgrucTests : IDisposable
         Assert.Equal(0, agruc.ProgramLogin(new object[] { "ana", "clave" }, out salida, out error));
     }
 
+    private void Reiniciar()
+    {
+        host.Close();
+        host = AppServer.Servicio.Hospedar(Puerto, null);
+    }
+
     private object[] Sql(params object[] datos)
     {
         Assert.NotEqual(-1, agruc.EjecutarSQL(datos, out salida, out error));
@@ -180,16 +186,13 @@ public class KNmAgrucTests : IDisposable
     {
         Entrar();
         Sql("CREATE TABLE T7 (A INTEGER)");
-        host.Close();
-        host = AppServer.Servicio.Hospedar(Puerto, null);
+        Reiniciar();
         Assert.Equal("T7", Sql("SELECT name FROM sqlite_master WHERE name = 'T7'")[0]);
-        host.Close();
-        host = AppServer.Servicio.Hospedar(Puerto, null);
+        Reiniciar();
         int filas;
         object parametros = DBNull.Value;
         Assert.Contains("attrname=\"A\"", (string)agruc.AS_GetRecords("T7", -1, out filas, 0, null, ref parametros, ref owner));
-        host.Close();
-        host = AppServer.Servicio.Hospedar(Puerto, null);
+        Reiniciar();
         COMException e = Assert.Throws<COMException>(() => agruc.Generic(new object[0], out salida));
         Assert.Equal("System.TimeoutExceptionEl tiempo de inactividad ha sido superado, por favor ingrese nuevamente", e.Message);
     }
@@ -198,8 +201,7 @@ public class KNmAgrucTests : IDisposable
     public void La_reconexion_con_un_login_fallido_devuelve_su_error()
     {
         Assert.Equal(1, agruc.ProgramLogin(new object[] { "", "clave" }, out salida, out error));
-        host.Close();
-        host = AppServer.Servicio.Hospedar(Puerto, null);
+        Reiniciar();
         Assert.Equal("Falta el usuario", Assert.Throws<COMException>(() => agruc.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error)).Message);
     }
 }

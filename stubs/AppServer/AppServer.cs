@@ -71,6 +71,11 @@ namespace AppServer
             return "\"" + nombre.Replace("\"", "\"\"") + "\"";
         }
 
+        private static string Columnas(string tabla)
+        {
+            return Ejecutar("PRAGMA table_info(" + Tabla(tabla) + ")", null, r => Lineas(r, 1));
+        }
+
         private static string Lineas(SqliteDataReader r, int columna)
         {
             List<string> lineas = new List<string>();
@@ -212,13 +217,13 @@ namespace AppServer
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
             Sesion();
-            return Ejecutar("PRAGMA table_info(" + Tabla(ProviderName) + ")", null, r => Lineas(r, 1));
+            return Columnas(ProviderName);
         }
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
             Sesion();
-            string primera = Ejecutar("PRAGMA table_info(" + Tabla(ProviderName) + ")", null, r => Lineas(r, 1)).Split('\n')[0];
+            string primera = Columnas(ProviderName).Split('\n')[0];
             int filas;
             return Ejecutar("SELECT * FROM " + Tabla(ProviderName) + " WHERE " + Tabla(primera) + " = @p1", new[] { Row }, r => Paquete(r, -1, out filas));
         }
