@@ -55,9 +55,10 @@ namespace KNmAgrucBD
         #region IAppServer Members
 
         /// <summary>
-        /// On a link failure or timeout, the call reconnects once and replays the same delta. A
-        /// second failure inside the catch block is not caught again here and propagates to the
-        /// caller unchanged.
+        /// On a link failure, the call reconnects once and replays the same delta. A second failure
+        /// inside the catch block is not caught again here and propagates to the caller unchanged.
+        /// On a timeout the server may already have applied the delta, so the call reconnects but
+        /// reports the timeout instead of replaying it.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -94,17 +95,10 @@ namespace KNmAgrucBD
 
                 return vRetorno;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException Exception)
             {
                 InicializaServer();
-                object vRetorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (vRetorno == null)
-                {
-                    return DBNull.Value;
-                }
-
-                return vRetorno;
+                throw new System.Runtime.InteropServices.COMException(Exception.GetType().FullName + Message);
             }
             catch (Exception NmExcepcion)
             {
@@ -583,9 +577,10 @@ namespace KNmAgrucBD
         }
 
         /// <summary>
-        /// This is the only custom method that reconnects on both link failures and timeouts. The
-        /// input is cast again for the retry because the first cast's local variable is out of
-        /// scope in the catch block.
+        /// This is the only custom method that reconnects on both link failures and timeouts. Only a
+        /// link failure replays the statement: after a timeout the server may already have run it,
+        /// so the timeout is reported. The input is cast again for the retry because the first
+        /// cast's local variable is out of scope in the catch block.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -614,15 +609,10 @@ namespace KNmAgrucBD
                 pDataOUT = vDataOUT;
                 return vRetorno;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException Exception)
             {
                 InicializaServer();
-
-                object[] vArray = (object[])pDataIN;
-                object[] vDataOUT;
-                int vRetorno = com.EjecutarSQL(vArray, out vDataOUT, out pStError);
-                pDataOUT = vDataOUT;
-                return vRetorno;
+                throw new System.Runtime.InteropServices.COMException(Exception.GetType().FullName + "  " + Message);
             }
             catch (Exception NmExcepcion)
             {

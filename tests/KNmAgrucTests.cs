@@ -9,6 +9,7 @@ using Xunit;
 public class KNmAgrucTests : IDisposable
 {
     private const int Puerto = 8529;
+    private const string Inactivo = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
     private ServiceHost host = AppServer.Servicio.Hospedar(Puerto, null);
     private KNmAgruc agruc = new KNmAgruc();
     private object salida;
@@ -186,15 +187,19 @@ public class KNmAgrucTests : IDisposable
     {
         Entrar();
         Sql("CREATE TABLE T7 (A INTEGER)");
+        // A timeout reconnects but replays neither the statement nor the delta, which the server may have applied.
         Reiniciar();
-        Assert.Equal("T7", Sql("SELECT name FROM sqlite_master WHERE name = 'T7'")[0]);
+        Assert.Equal("System.TimeoutException  " + Inactivo, Assert.Throws<COMException>(() => agruc.EjecutarSQL(new object[] { "INSERT INTO T7 VALUES (1)" }, out salida, out error)).Message);
         Reiniciar();
-        int filas;
+        int errores, filas;
+        Assert.Equal("System.TimeoutException" + Inactivo, Assert.Throws<COMException>(() => agruc.AS_ApplyUpdates("T7", "<DATAPACKET><ROWDATA><ROW A=\"2\"/></ROWDATA></DATAPACKET>", -1, out errores, ref owner)).Message);
+        Assert.Equal(new object[] { 0L }, Sql("SELECT COUNT(*) FROM T7"));
+        Reiniciar();
         object parametros = DBNull.Value;
         Assert.Contains("attrname=\"A\"", (string)agruc.AS_GetRecords("T7", -1, out filas, 0, null, ref parametros, ref owner));
         Reiniciar();
         COMException e = Assert.Throws<COMException>(() => agruc.Generic(new object[0], out salida));
-        Assert.Equal("System.TimeoutExceptionEl tiempo de inactividad ha sido superado, por favor ingrese nuevamente", e.Message);
+        Assert.Equal("System.TimeoutException" + Inactivo, e.Message);
     }
 
     [Fact]
