@@ -323,12 +323,17 @@ namespace KNmAgrucBD
         #region Método para la referencia WCF.
         /// <summary>
         /// Also stores both values so that InicializaServer can rebuild the channel with them
-        /// later. Any previous channel is replaced without being closed.
+        /// later. Any previous channel is aborted before it is replaced.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
+
+            if (this.com != null)
+            {
+                ((System.ServiceModel.IClientChannel)this.com).Abort();
+            }
 
             KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerWcf> serviceWrapper = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerWcf>(valueA, valueB);
             this.com = serviceWrapper.Channel;
