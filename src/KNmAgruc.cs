@@ -1,5 +1,4 @@
 using System;
-using System.Timers;
 using System.Runtime.InteropServices;
 
 
@@ -125,7 +124,7 @@ namespace KNmAgrucBD
 
             // A scalar parameter is wrapped in a one-element array, because the contract only
             // accepts object[].
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 vArray = (object[])Params;
             }
@@ -527,9 +526,7 @@ namespace KNmAgrucBD
             {
                 object[] pArray = (object[])pDataIN;
 
-                int vRetorno = com.GenerarRMT(pArray);
-
-                return vRetorno;
+                return com.GenerarRMT(pArray);
 
             }
             catch (System.ServiceModel.FaultException NmExcepcion)
