@@ -94,10 +94,10 @@ namespace KNmAgrucBD
 
                 return vRetorno;
             }
-            catch (System.TimeoutException Exception)
+            catch (System.TimeoutException NmExcepcion)
             {
                 InicializaServer();
-                throw new System.Runtime.InteropServices.COMException(Exception.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(NmExcepcion.GetType().FullName + Message);
             }
             catch (Exception NmExcepcion)
             {
@@ -205,9 +205,9 @@ namespace KNmAgrucBD
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, vArray);
             }
-            catch (System.TimeoutException Exception)
+            catch (System.TimeoutException NmExcepcion)
             {
-                throw new System.Runtime.InteropServices.COMException(Exception.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(NmExcepcion.GetType().FullName + Message);
             }
             catch (Exception NmExcepcion)
             {
@@ -231,9 +231,9 @@ namespace KNmAgrucBD
                 InicializaServer();
                 return com.AS_GetProviderNames();
             }
-            catch (System.TimeoutException Exception)
+            catch (System.TimeoutException NmExcepcion)
             {
-                throw new System.Runtime.InteropServices.COMException(Exception.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(NmExcepcion.GetType().FullName + Message);
             }
             catch (Exception NmExcepcion)
             {
@@ -257,9 +257,9 @@ namespace KNmAgrucBD
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
             }
-            catch (System.TimeoutException Exception)
+            catch (System.TimeoutException NmExcepcion)
             {
-                throw new System.Runtime.InteropServices.COMException(Exception.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(NmExcepcion.GetType().FullName + Message);
             }
             catch (Exception NmExcepcion)
             {
@@ -283,9 +283,9 @@ namespace KNmAgrucBD
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
-            catch (System.TimeoutException Exception)
+            catch (System.TimeoutException NmExcepcion)
             {
-                throw new System.Runtime.InteropServices.COMException(Exception.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(NmExcepcion.GetType().FullName + Message);
             }
             catch (Exception NmExcepcion)
             {
@@ -304,13 +304,13 @@ namespace KNmAgrucBD
             {
                 throw new System.Runtime.InteropServices.COMException(NmExcepcion.Message);
             }
-            catch (System.ServiceModel.CommunicationException Exception)
+            catch (System.ServiceModel.CommunicationException NmExcepcion)
             {
-                throw new System.Runtime.InteropServices.COMException(Exception.Message);
+                throw new System.Runtime.InteropServices.COMException(NmExcepcion.Message);
             }
-            catch (System.TimeoutException Exception)
+            catch (System.TimeoutException NmExcepcion)
             {
-                throw new System.Runtime.InteropServices.COMException(Exception.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(NmExcepcion.GetType().FullName + Message);
             }
             catch (Exception NmExcepcion)
             {
@@ -370,17 +370,17 @@ namespace KNmAgrucBD
             {
                 throw new System.Runtime.InteropServices.COMException(NmExcepcion.Message);
             }
-            catch (System.ServiceModel.CommunicationException Exception)
+            catch (System.ServiceModel.CommunicationException NmExcepcion)
             {
                 p_data_out = 0;
-                p_txtError = Exception.Message;
+                p_txtError = NmExcepcion.Message;
 
                 return 0;
             }
-            catch (System.TimeoutException Exception)
+            catch (System.TimeoutException NmExcepcion)
             {
                 p_data_out = 0;
-                p_txtError = Exception.Message;
+                p_txtError = NmExcepcion.Message;
 
                 return 0;
             }
@@ -421,13 +421,13 @@ namespace KNmAgrucBD
             {
                 throw new System.Runtime.InteropServices.COMException(NmExcepcion.Message);
             }
-            catch (System.ServiceModel.CommunicationException Exception)
+            catch (System.ServiceModel.CommunicationException NmExcepcion)
             {
-                throw new System.Runtime.InteropServices.COMException(Exception.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(NmExcepcion.GetType().FullName + Message);
             }
-            catch (System.TimeoutException Exception)
+            catch (System.TimeoutException NmExcepcion)
             {
-                throw new System.Runtime.InteropServices.COMException(Exception.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(NmExcepcion.GetType().FullName + Message);
             }
             catch (Exception NmExcepcion)
             {
@@ -447,15 +447,15 @@ namespace KNmAgrucBD
             {
                 throw new System.Runtime.InteropServices.COMException(NmExcepcion.Message);
             }
-            catch (System.ServiceModel.CommunicationException Exception)
+            catch (System.ServiceModel.CommunicationException NmExcepcion)
             {
                 // In this method and the following ones, two spaces separate the type name from
                 // the message.
-                throw new System.Runtime.InteropServices.COMException(Exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(NmExcepcion.GetType().FullName + "  " + Message);
             }
-            catch (System.TimeoutException Exception)
+            catch (System.TimeoutException NmExcepcion)
             {
-                throw new System.Runtime.InteropServices.COMException(Exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(NmExcepcion.GetType().FullName + "  " + Message);
             }
             catch (Exception NmExcepcion)
             {
@@ -474,13 +474,13 @@ namespace KNmAgrucBD
             {
                 throw new System.Runtime.InteropServices.COMException(NmExcepcion.Message);
             }
-            catch (System.ServiceModel.CommunicationException Exception)
+            catch (System.ServiceModel.CommunicationException NmExcepcion)
             {
-                throw new System.Runtime.InteropServices.COMException(Exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(NmExcepcion.GetType().FullName + "  " + Message);
             }
-            catch (System.TimeoutException Exception)
+            catch (System.TimeoutException NmExcepcion)
             {
-                throw new System.Runtime.InteropServices.COMException(Exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(NmExcepcion.GetType().FullName + "  " + Message);
             }
             catch (Exception NmExcepcion)
             {
@@ -505,13 +505,13 @@ namespace KNmAgrucBD
             {
                 throw new System.Runtime.InteropServices.COMException(NmExcepcion.Message);
             }
-            catch (System.ServiceModel.CommunicationException Exception)
+            catch (System.ServiceModel.CommunicationException NmExcepcion)
             {
-                throw new System.Runtime.InteropServices.COMException(Exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(NmExcepcion.GetType().FullName + "  " + Message);
             }
-            catch (System.TimeoutException Exception)
+            catch (System.TimeoutException NmExcepcion)
             {
-                throw new System.Runtime.InteropServices.COMException(Exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(NmExcepcion.GetType().FullName + "  " + Message);
             }
             catch (Exception NmExcepcion)
             {
@@ -533,13 +533,13 @@ namespace KNmAgrucBD
             {
                 throw new System.Runtime.InteropServices.COMException(NmExcepcion.Message);
             }
-            catch (System.ServiceModel.CommunicationException Exception)
+            catch (System.ServiceModel.CommunicationException NmExcepcion)
             {
-                throw new System.Runtime.InteropServices.COMException(Exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(NmExcepcion.GetType().FullName + "  " + Message);
             }
-            catch (System.TimeoutException Exception)
+            catch (System.TimeoutException NmExcepcion)
             {
-                throw new System.Runtime.InteropServices.COMException(Exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(NmExcepcion.GetType().FullName + "  " + Message);
             }
             catch (Exception NmExcepcion)
             {
@@ -563,13 +563,13 @@ namespace KNmAgrucBD
             {
                 throw new System.Runtime.InteropServices.COMException(NmExcepcion.Message);
             }
-            catch (System.ServiceModel.CommunicationException Exception)
+            catch (System.ServiceModel.CommunicationException NmExcepcion)
             {
-                throw new System.Runtime.InteropServices.COMException(Exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(NmExcepcion.GetType().FullName + "  " + Message);
             }
-            catch (System.TimeoutException Exception)
+            catch (System.TimeoutException NmExcepcion)
             {
-                throw new System.Runtime.InteropServices.COMException(Exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(NmExcepcion.GetType().FullName + "  " + Message);
             }
             catch (Exception NmExcepcion)
             {
@@ -611,10 +611,10 @@ namespace KNmAgrucBD
                 pDataOUT = vDataOUT;
                 return vRetorno;
             }
-            catch (System.TimeoutException Exception)
+            catch (System.TimeoutException NmExcepcion)
             {
                 InicializaServer();
-                throw new System.Runtime.InteropServices.COMException(Exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(NmExcepcion.GetType().FullName + "  " + Message);
             }
             catch (Exception NmExcepcion)
             {
